@@ -47,8 +47,7 @@ while ((line = System.Console.ReadLine()) != null)
         case "debt" when number:
             Spawn<DebtCollector>("Debt collector " + n, (uint)n, null).CreateNPCCharacter();
             break;
-        case "leave" when number && npcs.OfType<NPC_Info>().Any(c => !c.isEmployee && c.netId == n):
-            var leaving = npcs.OfType<NPC_Info>().First(c => !c.isEmployee && c.netId == n);
+        case "leave" when number && npcs.OfType<NPC_Info>().FirstOrDefault(c => !c.isEmployee && c.netId == n) is NPC_Info leaving:
             npcs.Remove(leaving);
             Object.Destroy(leaving.gameObject);
             break;
