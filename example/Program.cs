@@ -1,6 +1,5 @@
-// The start: does the host's part, the mod loader's and the game's. It loads the plug-in as the loader
-// does, sets up the store with the local player and one remote player, then feeds the plug-in the
-// game's events from standard input, one a line, and prints what every NPC and player shows.
+// The start: does the host's part, the mod loader's and the game's, feeding the plug-in the game's
+// events from standard input and printing what every NPC and player shows.
 using FF7Customers;
 using GenshinImpactOverhaulSupermarketTogether;
 using Mirror;

@@ -56,17 +56,17 @@ namespace UnityEngine
 
                 foreach (var component in parts.Length > 2 ? parts[2].Split(' ') : new string[0])
                 {
-                    var (kind, arg) = (component.Split(':')[0], component.Contains(':') ? component.Split(':')[1] : "");
-                    if (kind == "Animator")
+                    var arg = component.Substring(component.IndexOf(':') + 1);
+                    if (component.StartsWith("Animator"))
                     {
                         var animator = go.AddComponent<Animator>();
                         animator.runtimeAnimatorController = new RuntimeAnimatorController { name = parts[0] };
                         if (arg == "Humanoid")
                             humanoids.Add(animator);
                     }
-                    else if (kind == "MeshRenderer")
+                    else if (component.StartsWith("MeshRenderer"))
                         go.AddComponent<MeshRenderer>().sharedMaterials = Materials(arg);
-                    else if (kind == "SkinnedMeshRenderer")
+                    else if (component.StartsWith("SkinnedMeshRenderer"))
                     {
                         var skin = go.AddComponent<SkinnedMeshRenderer>();
                         skin.sharedMaterials = Materials(arg);
