@@ -6,7 +6,7 @@ namespace UnityEngine
 {
     public enum KeyCode
     {
-        None = 0, Space = 32,
+        None = 0,
         F1 = 282, F2, F3, F4, F5, F6, F7, F8, F9, F10, F11, F12,
     }
 
