@@ -15,7 +15,7 @@ internal static class CustomerPatch
         if (npc == null || Plugin.Prefabs.Count == 0) return -1;
 
         // The choice is remembered per object, so every call for the same NPC agrees.
-        int instance = ((Object)npc).GetInstanceID();
+        int instance = npc.GetInstanceID();
         // A cached -1 sticks, so an NPC refused while the crowd was small stays vanilla.
         if (Choice.TryGetValue(instance, out int choice)) return choice;
 
