@@ -24,10 +24,10 @@ namespace FF7Customers
         readonly Dictionary<Transform, (Transform parent, Transform bone, Vector3 offset)> props
             = new Dictionary<Transform, (Transform, Transform, Vector3)>();
 
-        internal void Init(Animator src, Avatar srcAvatar, bool props)
+        internal void Init(Animator src, Avatar srcAvatar, bool keepProps)
         {
             source = src;
-            followProps = props;
+            followProps = keepProps;
             own = GetComponent<Animator>();
             // The model's animator is disabled so it never overwrites the pose set in LateUpdate.
             own.enabled = false;
@@ -63,12 +63,12 @@ namespace FF7Customers
             // Resetting first keeps the foot lift from adding up over frames.
             to.SetHumanPose(ref pose);
 
-            var a = own.GetBoneTransform(HumanBodyBones.LeftFoot);
-            var b = own.GetBoneTransform(HumanBodyBones.RightFoot);
+            var ownLFoot = own.GetBoneTransform(HumanBodyBones.LeftFoot);
+            var ownRFoot = own.GetBoneTransform(HumanBodyBones.RightFoot);
             if (srcLFoot != null && srcRFoot != null)
             {
                 // A source's lowest foot at 0.10 and the model's at 0.04 lift the model by 0.06.
-                float ankleY = Mathf.Min(a.position.y, b.position.y);
+                float ankleY = Mathf.Min(ownLFoot.position.y, ownRFoot.position.y);
                 transform.position += Vector3.up * (Mathf.Min(srcLFoot.position.y, srcRFoot.position.y) - ankleY);
             }
 

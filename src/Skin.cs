@@ -85,15 +85,15 @@ namespace FF7Customers
                 return;
 
             // Pose mirroring is used only when the animator is on the character object itself.
-            var avatarOwner = anim.gameObject == character ? HumanAvatar(anim) : null;
+            var avatar = anim.gameObject == character ? HumanAvatar(anim) : null;
             if (!loggedNpc)
             {
                 loggedNpc = true;
                 Plugin.Log.LogInfo(string.Format(
                     "NPC swap: {0}, game character scale {1}",
-                    avatarOwner != null ? "pose mirror" : "direct animator", character.transform.lossyScale));
+                    avatar != null ? "pose mirror" : "direct animator", character.transform.lossyScale));
             }
-            if (avatarOwner != null)
+            if (avatar != null)
             {
                 ReplaceMirrored(character, prefab, shadowsOnly: false, keepProps, hideHats);
                 return;
