@@ -10,9 +10,7 @@ namespace FF7Customers
     {
         static readonly Dictionary<string, string> Map = BuildMap();
 
-        /// <summary>
-        /// Maps Unity humanoid bone names to biped skeleton names.
-        /// </summary>
+        // Maps Unity humanoid bone names to biped skeleton names.
         static Dictionary<string, string> BuildMap()
         {
             var map = new Dictionary<string, string>

@@ -75,9 +75,7 @@ internal static class SaveSkinsPatch
             __instance.characterID = Plugin.VanillaCharacter.Value;
     }
 
-    /// <summary>
-    /// Restores the real id after saving, so play continues with our character.
-    /// </summary>
+    // Restores the real id after saving, so play continues with our character.
     private static void Postfix(PlayerNetwork __instance, int __state) => __instance.characterID = __state;
 }
 

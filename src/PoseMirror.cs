@@ -5,9 +5,7 @@ namespace FF7Customers
 {
     internal class PoseMirror : MonoBehaviour
     {
-        /// <summary>
-        /// Props found under these source bones follow the model's matching bone.
-        /// </summary>
+        // Props found under these source bones follow the model's matching bone.
         static readonly (string name, HumanBodyBones bone)[] PropBones =
         {
             ("Bip01 L Hand", HumanBodyBones.LeftHand),
